@@ -39,8 +39,8 @@ namespace UserManagementTool
         private const int PasswordMinLength = 3;
 
         private static readonly string TmpDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\UserManagementTool";
-        private readonly string TmpDBPath = TmpDir + ".\\tmp.db";
-        private readonly string TmpDBPath2 = TmpDir + ".\\save.db";
+        private readonly string TmpDBPath = TmpDir + "\\tmp.db";
+        private readonly string TmpDBPath2 = TmpDir + "\\save.db";
 
         private readonly string InvalidRowData = Resources.ERR_InvalidRowData;
         private readonly string PasswordRuleNotSatisfied = Resources.ERR_PasswordRuleNotSatisfied;

@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using UserManagementTool;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace UserManagementTool.Tests
+{
+    public class FormsTests
+    {
+        /// <summary>
+        /// Answers the next visible dialog of type T with result once the modal loop is idle.
+        /// </summary>
+        internal static void Answer<T>(DialogResult result) where T : Form
+        {
+            EventHandler handler = null;
+            handler = (s, e) =>
+            {
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (dialog != null)
+                {
+                    Application.Idle -= handler;
+                    dialog.DialogResult = result;
+                }
+            };
+            Application.Idle += handler;
+        }
+
+        internal static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        [Fact]
+        public void MainWindowHasItsButtonsAndGridColumns()
+        {
+            using (MainForm form = new MainForm())
+            {
+                Assert.Equal(new[] { "Open", "Information", "Save", "Close", "Show password" },
+                    new[] { "openBtn", "informationBtn", "saveBtn", "closeBtn", "showPasswordBtn" }.Select(n => Field<Control>(form, n).Text));
+                DataGridView grid = Field<DataGridView>(form, "dataGridView1");
+                Assert.Equal(new[] { "", "User name", "Password", "Group", "Last update" }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+                Assert.NotNull(form.Icon);
+            }
+        }
+
+        [Fact]
+        public void DialogsOpenAndAnswer()
+        {
+            Answer<MessageDialog>(DialogResult.OK);
+            using (MessageDialog dialog = new MessageDialog("message"))
+            {
+                Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+            }
+            Answer<ConfirmDialog>(DialogResult.No);
+            using (ConfirmDialog dialog = new ConfirmDialog("question"))
+            {
+                Assert.Equal(DialogResult.No, dialog.ShowDialog());
+            }
+            Answer<EnterEncKeyForm>(DialogResult.Cancel);
+            using (EnterEncKeyForm dialog = new EnterEncKeyForm())
+            {
+                Assert.Equal(DialogResult.Cancel, dialog.ShowDialog());
+                Assert.Null(dialog.key);
+            }
+            using (SaveDataForm saving = new SaveDataForm())
+            {
+                saving.Show();
+                Assert.True(saving.Visible);
+                saving.notifyClose();
+                Assert.False(saving.Visible);
+            }
+        }
+    }
+}
