@@ -1102,6 +1102,12 @@ namespace UserManagementTool
                 }
             }
 
+            //グループ名で確定された値をリスト順の値に戻す
+            if (e.ColumnIndex == GroupColumn && !isNullCell(e.RowIndex, e.ColumnIndex) && getGroupIndex(dataGridView1[e.ColumnIndex, e.RowIndex].Value.ToString()) != null)
+            {
+                dataGridView1[e.ColumnIndex, e.RowIndex].Value = getGroupIndex(dataGridView1[e.ColumnIndex, e.RowIndex].Value.ToString());
+            }
+
             isCurrentCellDirty = false;
             dataGridView1[e.ColumnIndex, e.RowIndex].ErrorText = null;
         }
@@ -1271,6 +1277,18 @@ namespace UserManagementTool
                 {
                     dataGridView1.Rows[e.RowIndex].Tag = e.Value;
                     e.Value = new string('*', e.Value.ToString().Length);
+                }
+            }
+
+            if (e.ColumnIndex == GroupColumn && e.Value != null) //グループ列は値(リスト順)をグループ名で表示する
+            {
+                foreach (DataRow groupRow in ((DataTable)group_name.DataSource).Rows)
+                {
+                    if (groupRow["value"].Equals(e.Value))
+                    {
+                        e.Value = groupRow["display"];
+                        break;
+                    }
                 }
             }
 

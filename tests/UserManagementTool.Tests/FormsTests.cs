@@ -1,39 +1,13 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using UserManagementTool;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace UserManagementTool.Tests
 {
-    public class FormsTests
+    public class FormsTests : UiTest
     {
-        /// <summary>
-        /// Answers the next visible dialog of type T with result once the modal loop is idle.
-        /// </summary>
-        internal static void Answer<T>(DialogResult result) where T : Form
-        {
-            EventHandler handler = null;
-            handler = (s, e) =>
-            {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (dialog != null)
-                {
-                    Application.Idle -= handler;
-                    dialog.DialogResult = result;
-                }
-            };
-            Application.Idle += handler;
-        }
-
-        internal static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-        }
-
         [Fact]
         public void MainWindowHasItsButtonsAndGridColumns()
         {
