@@ -37,6 +37,7 @@ namespace UserManagementTool
         private const int MaxGroupUsers = 200;
         private const string HashValueString = "-";
         private const int PasswordMinLength = 3;
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
 
         private static readonly string TmpDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\UserManagementTool";
         private readonly string TmpDBPath = TmpDir + "\\tmp.db";
@@ -1058,7 +1059,8 @@ namespace UserManagementTool
             }
             if (dataGridView1.Rows[e.RowIndex].ErrorText.Equals("error") || !isCurrentCellDirty)
             {
-                if (isRestorePasswordCellValue(e.RowIndex, e.ColumnIndex))
+                //Monoは検証中に破棄した編集値も確定するため、元の値に戻す
+                if (isRestorePasswordCellValue(e.RowIndex, e.ColumnIndex) || IsMono)
                 {
                     //パスワードの編集を中止した場合に'-'に戻す
                     dataGridView1[e.ColumnIndex, e.RowIndex].Value = orgData;
@@ -1123,7 +1125,9 @@ namespace UserManagementTool
                 return;
             }
 
-            if (e.RowIndex == dataGridView1.NewRowIndex || !dataGridView1.IsCurrentCellDirty)
+            //MonoはIsCurrentCellDirtyを更新しないため、編集後と編集前の表示値を比べる
+            bool cellDirty = IsMono ? !Equals(e.FormattedValue, dataGridView1[e.ColumnIndex, e.RowIndex].FormattedValue) : dataGridView1.IsCurrentCellDirty;
+            if (e.RowIndex == dataGridView1.NewRowIndex || !cellDirty)
             {
                 return;
             }
@@ -1171,7 +1175,8 @@ namespace UserManagementTool
         /// </summary>
         private void dataGridView1_CellValidated(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.RowIndex < dataGridView1.NewRowIndex && dataGridView1.IsCurrentCellInEditMode)
+            //MonoはEndEditの確定処理中にこのイベントを発生させるため、ここでEndEditを呼ぶと再帰する
+            if (e.RowIndex < dataGridView1.NewRowIndex && dataGridView1.IsCurrentCellInEditMode && !IsMono)
             {
                 dataGridView1.EndEdit();
           
@@ -1187,8 +1192,14 @@ namespace UserManagementTool
                 return;
             }
 
+            //Monoは追加行のまま編集を終えると例外になるため、編集開始時に確定して通常の行にする
+            if (e.RowIndex == dataGridView1.NewRowIndex && IsMono)
+            {
+                BindingContext[dataGridView1.DataSource].EndCurrentEdit();
+            }
+
             orgData = dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
-            if (dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex].Value.ToString() == "")
+            if (Convert.ToString(dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex].Value) == "")
             {
                 return;
             }
@@ -1256,7 +1267,7 @@ namespace UserManagementTool
                 ConfirmDialog cd = new ConfirmDialog(DeleteRowConfirmation);
                 if (cd.ShowDialog(this) == DialogResult.Yes)
                 {
-                    dataGridView1.Rows.RemoveAt(e.RowIndex);
+                    ((DataRowView)dataGridView1.Rows[e.RowIndex].DataBoundItem).Delete();
                     someColumnDeleted = true;
                 }
                 cd.Close();

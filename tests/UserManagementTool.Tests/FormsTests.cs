@@ -48,5 +48,25 @@ namespace UserManagementTool.Tests
                 Assert.False(saving.Visible);
             }
         }
+
+        [Fact]
+        public void HistoryUndoesRedoesAndANewCommitDropsTheRedo()
+        {
+            DataGridHistory history = new DataGridHistory();
+            Assert.Null(history.Undo());
+            history.Note(0, 1, "old", 0);
+            history.Commit(0, 1, "new", 1);
+            history.Note(1, 1, "a", 0);
+            history.Commit(1, 1, "b", 1);
+            Assert.Equal("a", history.Undo()["Value"]);
+            Assert.Equal("old", history.Undo()["Value"]);
+            Assert.Null(history.Undo());
+            Assert.Equal("new", history.Redo()["Value"]);
+            history.Note(2, 1, "x", 0);
+            history.Commit(2, 1, "y", 1);
+            Assert.Null(history.Redo());
+            Assert.Equal("x", history.Undo()["Value"]);
+            Assert.Equal("old", history.Undo()["Value"]);
+        }
     }
 }

@@ -172,17 +172,21 @@ namespace UserManagementTool.Tests
         internal static string Create(string key, string version = "1.0.3", string complexPassword = "1", bool groups = true, bool accessRight = true, int usersPerGroup = 1)
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
-            Run(path, key, "CREATE TABLE db_information (KEY TEXT PRIMARY KEY, value TEXT);"
-                + "CREATE TABLE user_group (group_id INTEGER PRIMARY KEY, name TEXT NOT NULL, security_level INTEGER" + (accessRight ? ", access_right INTEGER DEFAULT 0" : "") + ");"
-                + "CREATE TABLE users (user_id INTEGER PRIMARY KEY, name TEXT NOT NULL, group_id INTEGER NOT NULL, password TEXT, last_update INTEGER)");
-            Run(path, key, "INSERT INTO db_information VALUES ('Version', @p0), ('DownloadLevel', '1'), ('ComplexPassword', @p1)", version, complexPassword);
-            for (int g = 0; groups && g < Groups.Length; g++)
+            using (SqliteConnection connection = Connect(path, key))
             {
-                Run(path, key, accessRight ? "INSERT INTO user_group VALUES (@p0, @p1, @p2, @p3)" : "INSERT INTO user_group VALUES (@p0, @p1, @p2)", g + 1, Groups[g], 3 - g, 2 - g);
-                for (int u = 0; u < usersPerGroup; u++)
+                Run(connection, "BEGIN; CREATE TABLE db_information (KEY TEXT PRIMARY KEY, value TEXT);"
+                    + "CREATE TABLE user_group (group_id INTEGER PRIMARY KEY, name TEXT NOT NULL, security_level INTEGER" + (accessRight ? ", access_right INTEGER DEFAULT 0" : "") + ");"
+                    + "CREATE TABLE users (user_id INTEGER PRIMARY KEY, name TEXT NOT NULL, group_id INTEGER NOT NULL, password TEXT, last_update INTEGER)");
+                Run(connection, "INSERT INTO db_information VALUES ('Version', @p0), ('DownloadLevel', '1'), ('ComplexPassword', @p1)", version, complexPassword);
+                for (int g = 0; groups && g < Groups.Length; g++)
                 {
-                    Run(path, key, "INSERT INTO users (name, group_id, password, last_update) VALUES (@p0, @p1, @p2, @p3)", Groups[g].ToLower() + new string('x', u), g + 1, "hash", 1700000000);
+                    Run(connection, accessRight ? "INSERT INTO user_group VALUES (@p0, @p1, @p2, @p3)" : "INSERT INTO user_group VALUES (@p0, @p1, @p2)", g + 1, Groups[g], 3 - g, 2 - g);
+                    for (int u = 0; u < usersPerGroup; u++)
+                    {
+                        Run(connection, "INSERT INTO users (name, group_id, password, last_update) VALUES (@p0, @p1, @p2, @p3)", Groups[g].ToLower() + new string('x', u), g + 1, "hash", 1700000000);
+                    }
                 }
+                Run(connection, "COMMIT");
             }
             return path;
         }
@@ -207,6 +211,13 @@ namespace UserManagementTool.Tests
         internal static void Run(string path, string key, string sql, params object[] values)
         {
             using (SqliteConnection connection = Connect(path, key))
+            {
+                Run(connection, sql, values);
+            }
+        }
+
+        private static void Run(SqliteConnection connection, string sql, params object[] values)
+        {
             using (SqliteCommand command = new SqliteCommand(sql, connection))
             {
                 for (int i = 0; i < values.Length; i++)
