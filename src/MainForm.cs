@@ -648,7 +648,8 @@ namespace UserManagementTool
             StringBuilder query = new StringBuilder(16000);
             foreach (DataGridViewRow row in dataGridView1.Rows.Cast<DataGridViewRow>())
             {
-                if (!row.IsNewRow)
+                //Monoが追加行に入っただけで作る空の行は保存しない
+                if (!row.IsNewRow && !(IsMono && isNullCell(row.Index, IsDirtyFlagColumn)))
                 {
                     int errorColumn = 0;
                     if (!appendQueryForCreateUser(ref query, row, out errorColumn))

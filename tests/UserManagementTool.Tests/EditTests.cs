@@ -159,6 +159,16 @@ namespace UserManagementTool.Tests
         }
 
         [Fact]
+        public void EnteringTheNewRowWithoutTypingAddsNoUser()
+        {
+            OpenFile();
+            Grid.CurrentCell = Grid[1, 3];
+            Grid.CurrentCell = Grid[1, 0];
+            Assert.Null(Save());
+            Assert.Equal(3, Users().Count);
+        }
+
+        [Fact]
         public void AReadOnlyFileIsNotSaved()
         {
             OpenFile();
