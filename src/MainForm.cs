@@ -1105,10 +1105,11 @@ namespace UserManagementTool
                 }
             }
 
-            //グループ名で確定された値をリスト順の値に戻す
-            if (e.ColumnIndex == GroupColumn && !isNullCell(e.RowIndex, e.ColumnIndex) && getGroupIndex(dataGridView1[e.ColumnIndex, e.RowIndex].Value.ToString()) != null)
+            //Monoはグループ名のまま確定するため、リスト順の値に戻す
+            object groupIndex = e.ColumnIndex == GroupColumn && !isNullCell(e.RowIndex, e.ColumnIndex) ? getGroupIndex(dataGridView1[e.ColumnIndex, e.RowIndex].Value.ToString()) : null;
+            if (groupIndex != null)
             {
-                dataGridView1[e.ColumnIndex, e.RowIndex].Value = getGroupIndex(dataGridView1[e.ColumnIndex, e.RowIndex].Value.ToString());
+                dataGridView1[e.ColumnIndex, e.RowIndex].Value = groupIndex;
             }
 
             isCurrentCellDirty = false;
@@ -1292,7 +1293,7 @@ namespace UserManagementTool
                 }
             }
 
-            if (e.ColumnIndex == GroupColumn && e.Value != null) //グループ列は値(リスト順)をグループ名で表示する
+            if (e.ColumnIndex == GroupColumn && e.Value != null) //Monoはグループ列の値(リスト順)を名前にしないため、グループ名で表示する
             {
                 foreach (DataRow groupRow in ((DataTable)group_name.DataSource).Rows)
                 {
