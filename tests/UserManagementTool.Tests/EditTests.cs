@@ -293,11 +293,10 @@ namespace UserManagementTool.Tests
             Assert.Equal("INSERT INTO users (user_id, name, password, group_id, last_update) values(4,'newuser','" + Hash("Newpass1!") + "',3,-1);\n", args[0].ToString());
         }
 
-        public new void Dispose()
+        protected override void Cleanup()
         {
             form.Dispose();
             File.SetAttributes(path, FileAttributes.Normal);
-            base.Dispose();
         }
     }
 }

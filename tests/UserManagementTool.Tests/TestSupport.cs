@@ -153,8 +153,16 @@ namespace UserManagementTool.Tests
             }
         }
 
+        /// <summary>
+        /// Runs after each test, before its idle handlers are removed.
+        /// </summary>
+        protected virtual void Cleanup()
+        {
+        }
+
         public void Dispose()
         {
+            Cleanup();
             foreach (EventHandler handler in handlers)
             {
                 Application.Idle -= handler;
