@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using UserManagementTool.Properties;
 using System.ComponentModel;
@@ -127,6 +128,12 @@ namespace UserManagementTool
         private void initDataGridView()
         {
             history = null;
+            someColumnDeleted = false;
+            //Monoは追加行に入った状態を次に開いたデータにも残し、最後のユーザーを追加行として隠すため、解除する
+            if (IsMono)
+            {
+                typeof(DataGridView).GetField("new_row_editing", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(dataGridView1, false);
+            }
             dataGridView1.Columns.Clear();
             dataGridView1.DataSource = null;
 
@@ -710,6 +717,7 @@ namespace UserManagementTool
             }
 
             //保存後は編集フラグを解除する
+            someColumnDeleted = false;
             foreach (DataGridViewRow row in dataGridView1.Rows)
             {
                 if (!isNullValue(row.Cells[IsDirtyFlagColumn].Value) && (int)row.Cells[IsDirtyFlagColumn].Value != _IsNotDirty_)
@@ -1269,6 +1277,11 @@ namespace UserManagementTool
                 ConfirmDialog cd = new ConfirmDialog(DeleteRowConfirmation);
                 if (cd.ShowDialog(this) == DialogResult.Yes)
                 {
+                    //Monoは削除した行のセルを現在のセルとして残し、次の移動で例外になるため、先に外す
+                    if (IsMono)
+                    {
+                        dataGridView1.CurrentCell = null;
+                    }
                     ((DataRowView)dataGridView1.Rows[e.RowIndex].DataBoundItem).Delete();
                     someColumnDeleted = true;
                 }
@@ -1318,6 +1331,13 @@ namespace UserManagementTool
             if (dataGridView1.CurrentRow.Tag != null && dataGridView1.CurrentCell.ColumnIndex == PasswordDisplayColumn)
             {
                 e.Control.Text = dataGridView1.CurrentRow.Tag.ToString();
+            }
+
+            //Monoはグループ列の編集開始時に先頭のグループを選ぶため、セルのグループを選び直す
+            if (IsMono && dataGridView1.CurrentCell.ColumnIndex == GroupColumn)
+            {
+                ComboBox groupComboBox = (ComboBox)e.Control;
+                groupComboBox.SelectedIndex = groupComboBox.FindStringExact(Convert.ToString(dataGridView1.CurrentCell.FormattedValue));
             }
         }
 

@@ -48,6 +48,17 @@ namespace UserManagementTool.Tests
             Grid.CurrentCell = Grid[1, 0];
         }
 
+        /// <summary>
+        /// Clicks a row's X and answers the confirmation; the returned function gives its message.
+        /// </summary>
+        private Func<string> Delete(int row, DialogResult answer)
+        {
+            Func<string> message = Answer<ConfirmDialog>(answer);
+            Grid.CurrentCell = Grid[0, row];
+            Call(form, "dataGridView1_CellContentClick", Grid, new DataGridViewCellEventArgs(0, row));
+            return message;
+        }
+
         private static string Hash(string password)
         {
             using (SHA256 sha256 = SHA256.Create())
@@ -150,12 +161,21 @@ namespace UserManagementTool.Tests
         public void DeleteAsksFirst(DialogResult answer, int rows)
         {
             OpenFile();
-            Func<string> message = Answer<ConfirmDialog>(answer);
-            Grid.CurrentCell = Grid[0, 1];
-            Call(form, "dataGridView1_CellContentClick", Grid, new DataGridViewCellEventArgs(0, 1));
+            Func<string> message = Delete(1, answer);
             Assert.Equal(Field<string>(form, "DeleteRowConfirmation"), message());
             Assert.Equal(rows, Grid.Rows.Count);
             Assert.Equal(rows == 3 ? "viewer" : "operator", Grid[1, 1].Value);
+        }
+
+        [Fact]
+        public void LeavingAGroupCellWithoutChoosingKeepsTheGroup()
+        {
+            OpenFile();
+            object group = Grid[3, 1].Value;
+            Grid.CurrentCell = Grid[3, 1];
+            Grid.BeginEdit(true);
+            Grid.CurrentCell = Grid[1, 0];
+            Assert.Equal(group, Grid[3, 1].Value);
         }
 
         [Fact]
@@ -202,14 +222,40 @@ namespace UserManagementTool.Tests
         public void ClosingWithChangesSavesOnYes()
         {
             OpenFile();
-            Answer<ConfirmDialog>(DialogResult.Yes);
-            Grid.CurrentCell = Grid[0, 2];
-            Call(form, "dataGridView1_CellContentClick", Grid, new DataGridViewCellEventArgs(0, 2));
+            Delete(2, DialogResult.Yes);
             Func<string> closing = Answer<ConfirmDialog>(DialogResult.Yes);
             form.Close();
             Assert.Equal(Field<string>(form, "CloseWithDirty"), closing());
             Assert.True(form.IsDisposed);
             Assert.Equal(2, Users().Count);
+        }
+
+        [Fact]
+        public void ClosingAfterSavingADeleteDoesNotAsk()
+        {
+            OpenFile();
+            Delete(2, DialogResult.Yes);
+            Save();
+            Func<string> closing = Answer<ConfirmDialog>(DialogResult.Yes);
+            form.Close();
+            Assert.Null(closing());
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
+        public void OpeningAgainAfterDeletingTheLastUserAndUsingTheNewRowListsEveryUser()
+        {
+            OpenFile();
+            Delete(2, DialogResult.Yes);
+            Grid.CurrentCell = Grid[1, 2];
+            Grid.CurrentCell = Grid[1, 0];
+            Func<string> failure = Answer<MessageDialog>(DialogResult.OK);
+            OpenFile();
+            Assert.Null(failure());
+            Assert.Equal(new[] { "administrator", "operator", "viewer" }, Grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => r.Cells[1].Value));
+            Func<string> closing = Answer<ConfirmDialog>(DialogResult.Yes);
+            form.Close();
+            Assert.Null(closing());
         }
 
         [Fact]
