@@ -42,7 +42,7 @@ namespace UserManagementTool
         public void Note(int row, int col,object value, int isDirty)
         {
             // 入力履歴の最大値を超えるとそれ以降は記憶できない
-            if (history.Count >= MaxLength - 1)
+            if (history.Count >= MaxLength)
             {
                 return;
             }

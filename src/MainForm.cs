@@ -642,7 +642,7 @@ namespace UserManagementTool
             //グループリストのindexを参照してグループ内ユーザ数が上限よりも多い場合はエラー
             foreach (DataRow groupItem in groupList.Rows)
             {
-                var users = dataGridView1.Rows.Cast<DataGridViewRow>().Where(x => x.Cells[3].Value == groupItem["value"]).ToArray();
+                var users = dataGridView1.Rows.Cast<DataGridViewRow>().Where(x => Equals(x.Cells[3].Value, groupItem["value"])).ToArray();
              
                  if (users.Length > MaxGroupUsers)
                 {
@@ -1090,7 +1090,7 @@ namespace UserManagementTool
                 }
 
                 int dirtyFlag = _IsNotDirty_;
-                if (!isNullCell(e.RowIndex, IsDirtyFlagColumn) && isNullValue(dataGridView1[IsDirtyFlagColumn, e.RowIndex].Value))
+                if (!isNullCell(e.RowIndex, IsDirtyFlagColumn) && !isNullValue(dataGridView1[IsDirtyFlagColumn, e.RowIndex].Value))
                 {
                     dirtyFlag = (int)dataGridView1[IsDirtyFlagColumn, e.RowIndex].Value;     //2回連続で編集した場合以前の情報を保持しておく必要
                 }
