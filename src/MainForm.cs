@@ -394,7 +394,7 @@ namespace UserManagementTool
             {
                 DataRow userRow = users.NewRow();
                 userRow["name"] = row[0].ToString();
-                userRow["password_disp"] = "-";
+                userRow["password_disp"] = HashValueString;
                 userRow["group_name"] = getGroupIndex(row[2].ToString());
                 DateTime lastUpDate = stringToDateTime(row[3].ToString());
                 if (lastUpDate.Equals(new DateTime()))
@@ -551,7 +551,7 @@ namespace UserManagementTool
 
         private bool appendQueryForCreateUser(ref StringBuilder query, DataGridViewRow row, out int errorColumn)
         {
-            int columnIdx = 1;
+            int columnIdx = NameColumn;
             try
             {
                 query.Append("INSERT INTO users (user_id, name, password, group_id, last_update) values(");
@@ -585,7 +585,7 @@ namespace UserManagementTool
 
                 if (DBNull.Value.Equals(row.Cells[ActLastUpdateColumn].Value))
                 {
-                    errorColumn = 2;
+                    errorColumn = PasswordDisplayColumn;
                     return false;
                 }
 
@@ -642,7 +642,7 @@ namespace UserManagementTool
             //グループリストのindexを参照してグループ内ユーザ数が上限よりも多い場合はエラー
             foreach (DataRow groupItem in groupList.Rows)
             {
-                var users = dataGridView1.Rows.Cast<DataGridViewRow>().Where(x => Equals(x.Cells[3].Value, groupItem["value"])).ToArray();
+                var users = dataGridView1.Rows.Cast<DataGridViewRow>().Where(x => Equals(x.Cells[GroupColumn].Value, groupItem["value"])).ToArray();
              
                  if (users.Length > MaxGroupUsers)
                 {
@@ -857,7 +857,7 @@ namespace UserManagementTool
                                 sourceTable.Rows.Add(sourceTable.NewRow());
                             }
 
-                            sourceTable.Rows[(int)data["Row"]][(int)data["Column"] - 1] = data["Value"];
+                            sourceTable.Rows[(int)data["Row"]][toDataSourceCell((int)data["Column"])] = data["Value"];
                             dataGridView1[(int)data["Column"], (int)data["Row"]].Value = data["Value"].ToString();
                             dataGridView1[IsDirtyFlagColumn, (int)data["Row"]].Value = data["IsDirty"];
                         }
@@ -1392,7 +1392,7 @@ namespace UserManagementTool
  
               if (int.Parse(securityLevel.Rows[0][0].ToString()) == 0)
               {
-                  ConfirmDialog cd1 = new ConfirmDialog(Resources.WRN_CloseWithNoHiLevelUser);
+                  ConfirmDialog cd1 = new ConfirmDialog(CloseWithNoHiLevelUser);
                   if (cd1.ShowDialog(this) == DialogResult.Yes)
                 {
                     cd1.Close();
