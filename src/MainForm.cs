@@ -16,8 +16,6 @@ namespace UserManagementTool
 {
     public partial class MainForm : Form
     {
-        private const uint ENCRYPT_PASSWORD_LEN = 64u;
-
         private const string SortOrderNone = "None";
         private const string SortOrderAscending = "Ascending";
         private const string SortOrderDescending = "Descending";
@@ -107,9 +105,8 @@ namespace UserManagementTool
 
         private string getHashPassword(string password)
         {
-            byte[] hashvalue = new byte[ENCRYPT_PASSWORD_LEN];
             SHA256 sha256 = new SHA256CryptoServiceProvider();
-            hashvalue = sha256.ComputeHash(Encoding.UTF8.GetBytes(password));
+            byte[] hashvalue = sha256.ComputeHash(Encoding.UTF8.GetBytes(password));
 
             StringBuilder strHash = new StringBuilder();
             for (int i = 0; i < hashvalue.Length; i++)
@@ -403,7 +400,7 @@ namespace UserManagementTool
                 }
                 else
                 {
-                    userRow["last_update"] = stringToDateTime(row[3].ToString()).ToString();
+                    userRow["last_update"] = lastUpDate.ToString();
                 }
                 userRow["password"] = row[1].ToString();
                 userRow["is_dirty"] = _IsNotDirty_;
@@ -490,9 +487,7 @@ namespace UserManagementTool
                     initDataGridView();
                     File.Copy(securityFile, TmpDBPath, true);
                     //念のため読み込み専用などの属性を解除しておく
-                    FileAttributes attributies = File.GetAttributes(TmpDBPath);
-                    attributies = FileAttributes.Normal;
-                    File.SetAttributes(TmpDBPath, attributies);
+                    File.SetAttributes(TmpDBPath, FileAttributes.Normal);
 
                     if (!initDbInformation(TmpDBPath))
                     {
@@ -608,7 +603,7 @@ namespace UserManagementTool
                   + "INSERT INTO db_information values('DownloadLevel', '" + dbinfo.downloadLevel + "');"
                     + "INSERT INTO db_information values('ComplexPassword', '" + dbinfo.complexPassword + "');";
 
-            return execQuery(TmpDBPath2, query) == null ? false : true;
+            return execQuery(TmpDBPath2, query) != null;
         }
 
         /// <summary>
@@ -653,7 +648,7 @@ namespace UserManagementTool
             }
 
             StringBuilder query = new StringBuilder(16000);
-            foreach (DataGridViewRow row in dataGridView1.Rows.Cast<DataGridViewRow>())
+            foreach (DataGridViewRow row in dataGridView1.Rows)
             {
                 //Monoが追加行に入っただけで作る空の行は保存しない
                 if (!row.IsNewRow && !(IsMono && isNullCell(row.Index, IsDirtyFlagColumn)))
@@ -947,7 +942,7 @@ namespace UserManagementTool
 
             //先頭が数字
             Regex regex = new Regex("^[0-9]");
-            System.Text.RegularExpressions.Match m = regex.Match(value.ToString());
+            Match m = regex.Match(value.ToString());
 
             if (m.Success)
             {
@@ -1003,7 +998,7 @@ namespace UserManagementTool
             {
 
                 Regex regex = new Regex(@"^(?=.*[a-z])(?=.*[A-Z])(?=.*\d)(?=.*[!-/:-@[-`{-~]).{8,100}$");
-                System.Text.RegularExpressions.Match m = regex.Match(value.ToString());
+                Match m = regex.Match(value.ToString());
 
                 if (!m.Success)
                 {
@@ -1079,7 +1074,6 @@ namespace UserManagementTool
             }
             else
             {
-                int nowState = 0;
                 if (e.ColumnIndex == PasswordDisplayColumn
                     && !isNullCell(e.RowIndex, e.ColumnIndex) && dataGridView1[e.ColumnIndex, e.RowIndex].Value != null)
                 {
