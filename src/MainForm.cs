@@ -40,7 +40,7 @@ namespace UserManagementTool
 
         private static readonly string TmpDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\UserManagementTool";
         private readonly string TmpDBPath = TmpDir + "\\tmp.db";
-        private readonly string TmpDBPath2 = TmpDir + "\\save.db";
+        private readonly string TmpSaveDBPath = TmpDir + "\\save.db";
 
         private readonly string InvalidRowData = Resources.ERR_InvalidRowData;
         private readonly string PasswordRuleNotSatisfied = Resources.ERR_PasswordRuleNotSatisfied;
@@ -97,9 +97,9 @@ namespace UserManagementTool
                 File.Delete(TmpDBPath);
             }
 
-            if (File.Exists(TmpDBPath2))
+            if (File.Exists(TmpSaveDBPath))
             {
-                File.Delete(TmpDBPath2);
+                File.Delete(TmpSaveDBPath);
             }
         }
 
@@ -216,22 +216,22 @@ namespace UserManagementTool
                 return false;
             }
 
-            DataRow[] rows = dbInfoTable.Select("KEY = 'Version'");
-            if (rows.Length == 1)
+            DataRow[] versionRows = dbInfoTable.Select("KEY = 'Version'");
+            if (versionRows.Length == 1)
             {
-                dataVersion = rows[0]["value"].ToString();
+                dataVersion = versionRows[0]["value"].ToString();
             }
             else
             {
                 return false;
             }
 
-            DataRow[] rows1 = dbInfoTable.Select("KEY = 'DownloadLevel'");
+            DataRow[] downloadLevelRows = dbInfoTable.Select("KEY = 'DownloadLevel'");
             
-            if (rows1.Length == 1)
+            if (downloadLevelRows.Length == 1)
             {
                 int dl = 0;
-                if (!int.TryParse(rows1[0]["value"].ToString(), out dl))
+                if (!int.TryParse(downloadLevelRows[0]["value"].ToString(), out dl))
                 {
                     return false;
                 }
@@ -242,11 +242,11 @@ namespace UserManagementTool
                 return false;
             }
 
-            DataRow[] rows2 = dbInfoTable.Select("KEY = 'ComplexPassword'");
-            if (rows2.Length == 1)
+            DataRow[] complexPasswordRows = dbInfoTable.Select("KEY = 'ComplexPassword'");
+            if (complexPasswordRows.Length == 1)
             {
                 short cp = 0;
-                if (!short.TryParse(rows2[0]["value"].ToString(), out cp))
+                if (!short.TryParse(complexPasswordRows[0]["value"].ToString(), out cp))
                 {
                     return false;
                 }
@@ -281,20 +281,20 @@ namespace UserManagementTool
             }
 
             // indexがgroup_id、valueが読み込んだ順となっている
-            DataTable gropuListTable = new DataTable("group_list");
-            gropuListTable.Columns.Add("display", typeof(string));
-            gropuListTable.Columns.Add("value", typeof(string));
-            gropuListTable.Columns.Add("index", typeof(int));
-            gropuListTable.Columns.Add("security_level", typeof(int));
-            gropuListTable.Columns.Add("access_right", typeof(int));
+            DataTable groupListTable = new DataTable("group_list");
+            groupListTable.Columns.Add("display", typeof(string));
+            groupListTable.Columns.Add("value", typeof(string));
+            groupListTable.Columns.Add("index", typeof(int));
+            groupListTable.Columns.Add("security_level", typeof(int));
+            groupListTable.Columns.Add("access_right", typeof(int));
 
             //access_right列が無いデータ用
-            bool ifColumnExists = columnExists("user_group", "access_right");
+            bool accessRightColumnExists = columnExists("user_group", "access_right");
 
             for (int i = 0; i < accessorResult.Rows.Count; i++)
             {
-                var accessRight = ifColumnExists ? Convert.ToInt32(accessorResult.Rows[i]["access_right"]) : 0;
-                gropuListTable.Rows.Add(
+                var accessRight = accessRightColumnExists ? Convert.ToInt32(accessorResult.Rows[i]["access_right"]) : 0;
+                groupListTable.Rows.Add(
                     accessorResult.Rows[i]["name"],
                     i,
                     accessorResult.Rows[i]["group_id"],
@@ -303,7 +303,7 @@ namespace UserManagementTool
                     );
             }
 
-            group_name.DataSource = gropuListTable;
+            group_name.DataSource = groupListTable;
             group_name.DisplayMember = "display";
             group_name.ValueMember = "value";
             return true;
@@ -393,14 +393,14 @@ namespace UserManagementTool
                 userRow["name"] = row[0].ToString();
                 userRow["password_disp"] = HashValueString;
                 userRow["group_name"] = getGroupIndex(row[2].ToString());
-                DateTime lastUpDate = stringToDateTime(row[3].ToString());
-                if (lastUpDate.Equals(new DateTime()))
+                DateTime lastUpdate = stringToDateTime(row[3].ToString());
+                if (lastUpdate.Equals(new DateTime()))
                 {
                     userRow["last_update"] = "--";
                 }
                 else
                 {
-                    userRow["last_update"] = lastUpDate.ToString();
+                    userRow["last_update"] = lastUpdate.ToString();
                 }
                 userRow["password"] = row[1].ToString();
                 userRow["is_dirty"] = _IsNotDirty_;
@@ -603,7 +603,7 @@ namespace UserManagementTool
                   + "INSERT INTO db_information values('DownloadLevel', '" + dbinfo.downloadLevel + "');"
                     + "INSERT INTO db_information values('ComplexPassword', '" + dbinfo.complexPassword + "');";
 
-            return execQuery(TmpDBPath2, query) != null;
+            return execQuery(TmpSaveDBPath, query) != null;
         }
 
         /// <summary>
@@ -626,7 +626,7 @@ namespace UserManagementTool
                 query.Append(");\n");
             }
 
-            return query.Length > 0 ? execQuery(TmpDBPath2, query.ToString()) != null : true;
+            return query.Length > 0 ? execQuery(TmpSaveDBPath, query.ToString()) != null : true;
         }
 
         private bool insertUsers()
@@ -663,7 +663,7 @@ namespace UserManagementTool
                 }
             }
 
-            return query.Length > 0 ? execQuery(TmpDBPath2, query.ToString()) != null : true;
+            return query.Length > 0 ? execQuery(TmpSaveDBPath, query.ToString()) != null : true;
         }
 
         private bool save()
@@ -676,10 +676,10 @@ namespace UserManagementTool
                 return false;
             }
 
-            if (File.Exists(TmpDBPath2))
+            if (File.Exists(TmpSaveDBPath))
             {
                 //例外で保存ファイルが中途半端に作成されている可能性もあるため消しておく
-                File.Delete(TmpDBPath2);
+                File.Delete(TmpSaveDBPath);
             }
 
             SaveDataForm saveDataForm = new SaveDataForm();
@@ -689,7 +689,7 @@ namespace UserManagementTool
             saveDataForm.Top = Location.Y + Height / 2 - saveDataForm.Height / 2;
             saveDataForm.Show(this);
 
-            execQuery(TmpDBPath2,
+            execQuery(TmpSaveDBPath,
                   "PRAGMA encoding = 'UTF-8';"
                 + "CREATE TABLE db_information (KEY TEXT PRIMARY KEY, value TEXT);"
                 + "CREATE TABLE user_group (group_id INTEGER PRIMARY KEY, name TEXT NOT NULL, security_level INTEGER, access_right INTEGER DEFAULT 0);"
@@ -703,7 +703,7 @@ namespace UserManagementTool
             //保存データをセキュリティファイルに上書きする
             try
             {
-                File.Copy(TmpDBPath2, securityFile, true);
+                File.Copy(TmpSaveDBPath, securityFile, true);
             }
             catch (Exception)
             {
@@ -727,7 +727,7 @@ namespace UserManagementTool
                 File.Delete(TmpDBPath);
             }
 
-            File.Copy(TmpDBPath2, TmpDBPath);
+            File.Copy(TmpSaveDBPath, TmpDBPath);
 
             saveDataForm.notifyClose();
 
@@ -918,7 +918,7 @@ namespace UserManagementTool
                 return _NAME_CANCEL_NEW_NAME;
             }
             //重複を確認
-            bool sem = false;
+            bool nameExists = false;
             // 他の行のユーザ名と比較する
             string editedValue = dataGridView1.Rows[row].Cells[NameColumn].EditedFormattedValue.ToString();
 
@@ -927,12 +927,12 @@ namespace UserManagementTool
                 if (templateRow.Index != row && !DBNull.Value.Equals(templateRow.Cells[NameColumn].Value) &&
                     templateRow.Cells[NameColumn].Value != null && templateRow.Cells[NameColumn].Value.ToString().Equals(editedValue))
                 {
-                    sem = true;
+                    nameExists = true;
                     break;
                 }
             }
 
-            if (sem)
+            if (nameExists)
                 return _NAME_ALERADY_EXIT;
 
             if (value.ToString().Length < 1 || value.ToString().Length > 512)
@@ -1097,8 +1097,8 @@ namespace UserManagementTool
                 {
                     if (((DataTable)dataGridView1.DataSource).Rows.Count != 0)
                     {
-                        int t = Convert.ToInt32(((DataTable)dataGridView1.DataSource).Compute("MAX(user_id)", null));
-                        dataGridView1[UserIdColumn, e.RowIndex].Value = t + 1;
+                        int maxUserId = Convert.ToInt32(((DataTable)dataGridView1.DataSource).Compute("MAX(user_id)", null));
+                        dataGridView1[UserIdColumn, e.RowIndex].Value = maxUserId + 1;
                     }
                     else
                     {
@@ -1381,10 +1381,10 @@ namespace UserManagementTool
                 }
             }
 
-              DataTable securityLevel = execQuery(TmpDBPath,
+              DataTable hiLevelUserCount = execQuery(TmpDBPath,
                 @"SELECT COUNT(*) from users WHERE group_id = (SELECT group_id from user_group WHERE security_level = (SELECT MAX(security_level) from user_group))");          
  
-              if (int.Parse(securityLevel.Rows[0][0].ToString()) == 0)
+              if (int.Parse(hiLevelUserCount.Rows[0][0].ToString()) == 0)
               {
                   ConfirmDialog cd1 = new ConfirmDialog(CloseWithNoHiLevelUser);
                   if (cd1.ShowDialog(this) == DialogResult.Yes)
