@@ -100,7 +100,7 @@ namespace UserManagementTool
             }
             else
             {
-                passwordRuleLabel.Text += global::UserManagementTool.Properties.Resources.CMN_Desabled + "\n";
+                passwordRuleLabel.Text += global::UserManagementTool.Properties.Resources.CMN_Disabled + "\n";
             }
             // ルール
             if (dbinfo.complexPassword == 1)
@@ -109,7 +109,7 @@ namespace UserManagementTool
             }
             else
             {
-                passwordRuleLabel.Text = passwordRuleLabel.Text + "\n" + Properties.Resources.INF_PwdRuleWeek;
+                passwordRuleLabel.Text = passwordRuleLabel.Text + "\n" + Properties.Resources.INF_PwdRuleWeak;
             }
         }
         private void InformationForm_Load(object sender, EventArgs e)

@@ -51,7 +51,7 @@ namespace UserManagementTool
         private readonly string FileOpenFailed = Resources.ERR_FileOpenFailed;
         private readonly string DataCreationFailed = Resources.ERR_DataCreationFailed;
         private readonly string DeleteRowConfirmation = Resources.CNF_DeleteRowConfirmation;
-        private readonly string SecurityFileIsReaOnly = Resources.ERR_SecurityFileIsReaOnly;
+        private readonly string SecurityFileIsReadOnly = Resources.ERR_SecurityFileIsReadOnly;
         private readonly string CloseWithDirty = Resources.WRN_CloseWithDirty;
         private readonly string CloseWithNoHiLevelUser = Resources.WRN_CloseWithNoHiLevelUser;
         private readonly string VersionNotSupport = Resources.ERR_VersionNotSupport;
@@ -77,11 +77,11 @@ namespace UserManagementTool
         #region エラー定数 (DataGridView1_CellvalidatingでKeepEditOrDiscard()の引数)
         private const int _VALID = 0;                  //妥当
         private const int _NAME_CANCEL_NEW_NAME = 1;   //新規ユーザの名前は[Esc]入力可能
-        private const int _NAME_ALERADY_EXIT = 2;      //既存ユーザにした既存ユーザ名は変更出来ない
+        private const int _NAME_ALREADY_EXIST = 2;     //既存ユーザにした既存ユーザ名は変更出来ない
         private const int _NAME_INVALID = 3;           //ユーザ名が不正
         private const int _PWD_CANCEL_NEW_PWD = 1;     //新規ユーザのパスワードは[Esc]入力可能
         private const int _PWD_NULL = 2;               //どのユーザでも新規に作ったパスワードは[Esc]入力不可
-        private const int _PWD_NOT_SATYSFIED_RULE = 3;  //どのユーザでもルールを満たさないパスワードを[Esc]で出力不可
+        private const int _PWD_NOT_SATISFIED_RULE = 3;  //どのユーザでもルールを満たさないパスワードを[Esc]で出力不可
         private const int _PWD_NOT_CHANGED = 4;        //編集前と編集後の値が変わってない正規の値はみなさない
         #endregion
         object orgData;
@@ -672,7 +672,7 @@ namespace UserManagementTool
             FileAttributes fa = File.GetAttributes(securityFile);
             if ((fa & FileAttributes.ReadOnly) == FileAttributes.ReadOnly || (fa & FileAttributes.Hidden) == FileAttributes.Hidden)
             {
-                ShowMessage(SecurityFileIsReaOnly);
+                ShowMessage(SecurityFileIsReadOnly);
                 return false;
             }
 
@@ -933,7 +933,7 @@ namespace UserManagementTool
             }
 
             if (nameExists)
-                return _NAME_ALERADY_EXIT;
+                return _NAME_ALREADY_EXIST;
 
             if (value.ToString().Length < 1 || value.ToString().Length > 512)
             {
@@ -1002,14 +1002,14 @@ namespace UserManagementTool
 
                 if (!m.Success)
                 {
-                    return _PWD_NOT_SATYSFIED_RULE;
+                    return _PWD_NOT_SATISFIED_RULE;
                 }
             }
             else
             {
                 if (value.ToString().Length < PasswordMinLength || value.ToString().Length > 100)
                 {
-                    return _PWD_NOT_SATYSFIED_RULE;
+                    return _PWD_NOT_SATISFIED_RULE;
                 }
             }
             return _VALID;
@@ -1148,7 +1148,7 @@ namespace UserManagementTool
                         discardEdit(e.ColumnIndex, e.RowIndex);
                         break;
                     case _PWD_NULL:
-                    case _PWD_NOT_SATYSFIED_RULE:
+                    case _PWD_NOT_SATISFIED_RULE:
                         KeepEditOrDiscard(PasswordRuleNotSatisfied, e);
                         break;
                     default:
@@ -1165,7 +1165,7 @@ namespace UserManagementTool
                     case _NAME_INVALID:
                         KeepEditOrDiscard(UserNameInvalid, e);
                         break;
-                    case _NAME_ALERADY_EXIT:
+                    case _NAME_ALREADY_EXIST:
                         KeepEditOrDiscard(string.Format(UserNameExisted, dataGridView1.CurrentCell.EditedFormattedValue.ToString()),e);
                         break;
                     default:

@@ -149,9 +149,9 @@ namespace UserManagementTool.Properties {
         /// <summary>
         ///   Looks up a localized string similar to The security data file is read-only.....
         /// </summary>
-        internal static string ERR_SecurityFileIsReaOnly {
+        internal static string ERR_SecurityFileIsReadOnly {
             get {
-                return ResourceManager.GetString("ERR_SecurityFileIsReaOnly", resourceCulture);
+                return ResourceManager.GetString("ERR_SecurityFileIsReadOnly", resourceCulture);
             }
         }
         
@@ -221,9 +221,9 @@ namespace UserManagementTool.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Disabled.
         /// </summary>
-        internal static string CMN_Desabled {
+        internal static string CMN_Disabled {
             get {
-                return ResourceManager.GetString("CMN_Desabled", resourceCulture);
+                return ResourceManager.GetString("CMN_Disabled", resourceCulture);
             }
         }
         
@@ -239,9 +239,9 @@ namespace UserManagementTool.Properties {
         /// <summary>
         ///   Looks up a localized string similar to 3 to 100 characters..
         /// </summary>
-        internal static string INF_PwdRuleWeek {
+        internal static string INF_PwdRuleWeak {
             get {
-                return ResourceManager.GetString("INF_PwdRuleWeek", resourceCulture);
+                return ResourceManager.GetString("INF_PwdRuleWeak", resourceCulture);
             }
         }
     }

@@ -195,7 +195,7 @@ namespace UserManagementTool.Tests
             Type(1, 1, "renamed");
             File.SetAttributes(path, FileAttributes.ReadOnly);
             byte[] before = File.ReadAllBytes(path);
-            Assert.Equal(Field<string>(form, "SecurityFileIsReaOnly"), Save());
+            Assert.Equal(Field<string>(form, "SecurityFileIsReadOnly"), Save());
             Assert.Equal(before, File.ReadAllBytes(path));
         }
 
